@@ -20,6 +20,7 @@ namespace PqActiveDirectory
 				System.DirectoryServices.DirectoryEntry dsEntry = new System.DirectoryServices.DirectoryEntry(url);
 				// The spn argument becomes the relative name of the new child entry.
 				System.DirectoryServices.DirectoryEntry machine = dsEntry.Children.Add(spn, "Computer");
+				machine.Properties["objectClass"].Value = "Computer";
 				machine.CommitChanges();
 			}
 			catch(Exception excp)
@@ -40,7 +41,7 @@ namespace PqActiveDirectory
 				string url = "LDAP://"+removeObject;
 				System.DirectoryServices.DirectoryEntry dsEntry = new System.DirectoryServices.DirectoryEntry(url);
 				System.DirectoryServices.DirectoryEntry obj = dsEntry;
-				dsEntry.Children.Remove(obj);
+				dsEntry.Parent.Children.Remove(obj);
 			}
 			catch(Exception excp)
 			{
