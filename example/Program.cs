@@ -28,7 +28,7 @@ namespace Example
 			string computer = container.Insert(container.IndexOf('/') + 1, "CN=example-pc,");
 			ActiveDirectoryConfig config = new ActiveDirectoryConfig();
 			Console.WriteLine("IsDsEnabled: " + ActiveDirectoryConfig.IsDsEnabled());
-			Console.WriteLine("Add: " + config.Add(container, "CN=example-pc", "example-pc"));
+			Console.WriteLine("Add: " + config.Add(container, "HOST/example-pc", "example-pc"));
 			ArrayList matching = new ArrayList();
 			ArrayList notMatching = new ArrayList();
 			config.Search(container, null, args[4], null, null, ref matching, ref notMatching);

@@ -21,11 +21,11 @@ namespace Tests
 			return string.Join(" ", names.ToArray());
 		}
 
-		private ArrayList SearchByName(string name)
+		private ArrayList SearchBySpnAndName(string spn, string name)
 		{
 			ArrayList matching = new ArrayList();
 			ArrayList notMatching = null;
-			Assert.True(mConfig.Search(Computers, null, null, null, name, ref matching, ref notMatching));
+			Assert.True(mConfig.Search(Computers, spn, null, null, name, ref matching, ref notMatching));
 			return matching;
 		}
 
@@ -38,10 +38,10 @@ namespace Tests
 		[Fact]
 		public void AddedComputerIsFoundUntilRemoved()
 		{
-			Assert.True(mConfig.Add(Computers, "CN=test-pc", "test-pc"));
-			Assert.Equal("cn=test-pc", Names(SearchByName("test-pc")));
+			Assert.True(mConfig.Add(Computers, "HOST/test-pc", "test-pc"));
+			Assert.Equal("cn=test-pc", Names(SearchBySpnAndName("HOST/test-pc", "test-pc")));
 			Assert.True(mConfig.Remove("localhost/CN=test-pc,ou=Computers,dc=example,dc=com"));
-			Assert.Empty(SearchByName("test-pc"));
+			Assert.Empty(SearchBySpnAndName(null, "test-pc"));
 		}
 
 		[Fact]
@@ -57,7 +57,7 @@ namespace Tests
 		[Fact]
 		public void AddOfAnExistingNameAndRemoveOfAMissingEntryThrow()
 		{
-			Assert.ThrowsAny<Exception>(() => mConfig.Add(Computers, "CN=pc1", "pc1"));
+			Assert.ThrowsAny<Exception>(() => mConfig.Add(Computers, "HOST/pc1", "pc1"));
 			Assert.ThrowsAny<Exception>(() => mConfig.Remove("localhost/CN=missing-pc,ou=Computers,dc=example,dc=com"));
 		}
 	}

@@ -18,10 +18,13 @@ namespace PqActiveDirectory
 			{
 				string url = "LDAP://"+context;
 				System.DirectoryServices.DirectoryEntry dsEntry = new System.DirectoryServices.DirectoryEntry(url);
-				// The spn argument becomes the relative name of the new child entry.
-				System.DirectoryServices.DirectoryEntry machine = dsEntry.Children.Add(spn, "Computer");
+				// The machine name becomes the relative name of the new child entry, the spn its service principal name.
+				System.DirectoryServices.DirectoryEntry machine = dsEntry.Children.Add("CN="+machineName, "Computer");
 				machine.Properties["objectClass"].Value = "Computer";
+				machine.Properties["servicePrincipalName"].Value = spn;
 				machine.CommitChanges();
+				machine.Dispose();
+				dsEntry.Dispose();
 			}
 			catch(Exception excp)
 			{
@@ -97,6 +100,8 @@ namespace PqActiveDirectory
 					deEntry = searchResult.GetDirectoryEntry();
 					matchingMachines.Add(deEntry);
 				}
+				results.Dispose();
+				dsEntry.Dispose();
 				// Passing null skips the second search; matchingMachines must not be null.
 				if(notMatchingMachines != null)
 				{
@@ -114,6 +119,8 @@ namespace PqActiveDirectory
 						deEntry = searchResult.GetDirectoryEntry();
 						notMatchingMachines.Add(deEntry);
 					}
+					remainResults.Dispose();
+					dsEntry.Dispose();
 				}
 			}
 			catch(Exception excp)
