@@ -43,8 +43,7 @@ namespace PqActiveDirectory
 			{
 				string url = "LDAP://"+removeObject;
 				System.DirectoryServices.DirectoryEntry dsEntry = new System.DirectoryServices.DirectoryEntry(url);
-				System.DirectoryServices.DirectoryEntry obj = dsEntry;
-				dsEntry.Parent.Children.Remove(obj);
+				dsEntry.Parent.Children.Remove(dsEntry);
 			}
 			catch(Exception excp)
 			{
@@ -65,7 +64,7 @@ namespace PqActiveDirectory
 				 root.Path = "LDAP://rootDSE";
 				 // Reading SchemaClassName forces a bind to rootDSE, so any failure to reach the
 				 // directory surfaces here and yields false.
-				 string schemaContainer = root.SchemaClassName;
+				 string schemaClassName = root.SchemaClassName;
 			 }
 		 }
 			catch(Exception)
