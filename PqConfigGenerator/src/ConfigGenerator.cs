@@ -16,10 +16,9 @@ namespace PqConfigGenerator
             mGenericConfig = genericConfig;
 
         }
-		private bool ReadXmlVariables(string xmlVariablesFile,ref System.Collections.Specialized.ListDictionary configVariables)
+		private bool ReadXmlVariables(string xmlVariablesFile,ref ListDictionary configVariables)
 		{
 			ConfigVariable configVariable = new ConfigVariable();
-			string variableValue = null;
 			bool settingsAllowed = false;
 			XmlTextReader reader = null;
 
@@ -95,16 +94,14 @@ namespace PqConfigGenerator
 							break;
 
 						case System.Xml.XmlNodeType.Text:
-							variableValue = reader.Value;
 							// Trim any tabs/spaces/returns from the value string as we don't want it!
-							string trimVariableString = variableValue.Trim();
+							string trimVariableString = reader.Value.Trim();
 							// Finished with current variable add its value and attributes to our list
 							configVariables.Add(configVariable,
 								trimVariableString);
 
 							// Now reset the configVariable
 							configVariable = new ConfigVariable();
-							variableValue = null;
 
 							break;
 
@@ -158,11 +155,7 @@ namespace PqConfigGenerator
 						DictionaryEntry entry = (DictionaryEntry)myEnumerator.Current;
 						// Create new string with variable replaced with its new value
 						ConfigVariable variable = (ConfigVariable)entry.Key;
-						string modifiedLine = currentLine.Replace("<" + variable.mVariableName + "/>",(string)entry.Value);
-
-						// Modified line should not equal the one we used as above code would then fail...
-						if (modifiedLine != currentLine)
-							currentLine = modifiedLine;
+						currentLine = currentLine.Replace("<" + variable.mVariableName + "/>",(string)entry.Value);
 					}
 					// Write this line out to our new config file
 					newConfigFile.WriteLine(currentLine);
@@ -194,9 +187,7 @@ namespace PqConfigGenerator
 				ListDictionary configVariables = new ListDictionary();
 
 				// Read xml config variables file
-				bool retVal;
-				retVal = ReadXmlVariables(mXmlVariablesFile,ref configVariables);
-				if (!retVal)
+				if (!ReadXmlVariables(mXmlVariablesFile,ref configVariables))
 					return false;
 
 				// Create the specific configuration and return success for createSpecificConfig...
