@@ -271,7 +271,7 @@ namespace PqConfigGenerator
 				}
 
                 Trace.Assert(currentGroupNumber != 0, "currentGroupNumber is zero");
-				int currentVar = currentGroupNumber - 1; // Minus one since are using currentFileNumber for group (which starts 1)
+				int timesIncremented = currentGroupNumber - 1; // Minus one since are using currentFileNumber for group (which starts 1)
 				string newValue = (string) entry.Value;
 				if (cVar.mIncrement !=-1 && cVar.mIncrement != 0)
 				{
@@ -280,7 +280,7 @@ namespace PqConfigGenerator
 					if (!bGroup)
 					{
                         Trace.Assert(currentFileNumber != 0, "currentFileNumber is zero");
-						currentVar = currentFileNumber-1;
+						timesIncremented = currentFileNumber-1;
 					}
 
 					// Read in value and increment it...
@@ -288,7 +288,7 @@ namespace PqConfigGenerator
 					{
 						case(VariableType.Value):
 							double doubleValue = System.Convert.ToDouble(entry.Value);
-							doubleValue += currentVar * cVar.mIncrement;
+							doubleValue += timesIncremented * cVar.mIncrement;
 							newValue = System.Convert.ToString(doubleValue);
 							break;
 
@@ -297,7 +297,7 @@ namespace PqConfigGenerator
 							return false;
 						case(VariableType.Date):
 							DateTime dateValue = System.Convert.ToDateTime(entry.Value);
-							dateValue = dateValue.AddSeconds(currentVar * cVar.mIncrement);
+							dateValue = dateValue.AddSeconds(timesIncremented * cVar.mIncrement);
 							newValue = System.Convert.ToString(dateValue);
 							break;
 
